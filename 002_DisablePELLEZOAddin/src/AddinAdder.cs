@@ -13,7 +13,7 @@ namespace DisablePELLEZOAddin
     /// </summary>
     class AddinAdder : IAddinAdder
     {
-        public string CAddinFilename = "Data_Curve_Fit_Creator.xlam";
+        public const string CAddinFilename = "Data_Curve_Fit_Creator.xlam";
 
         public AddinAdder(IOfficeAddinRegKeyFinder keyFinder, IDCFCAddinPathFinder pathFinder, ICertInstaller cert, IConsoleLogger logger)
         {

@@ -58,9 +58,9 @@ namespace DisablePELLEZOAddin
 
                 // find office installations
                 IOfficeAddinRegKeyFinder keyFinder = KeyFinder;
-                // DisableAddin switches the search to the existing add-in entries that can be
-                // removed, rather than the version root keys alone.
-                if (!keyFinder.FindAllAddinRootRegKeys(myArgReader.DisableAddin))
+                // DisableAddin and Info also search for the existing add-in entries, to remove or
+                // to list them, rather than the version root keys alone.
+                if (!keyFinder.FindAllAddinRootRegKeys(myArgReader.DisableAddin || myArgReader.Info))
                 {
                     // failed!
                     string s1 = myArgReader.EnableAddin ? "Problem finding Excel versions in registry" : "Problem finding PELLEZO Add-in entries in registry";

@@ -473,6 +473,7 @@ namespace DisablePELLEZOAddin
             // just need to set stuff on the console
 
             ConsoleLogger.IsVerbose = Verbose;
+            ConsoleLogger.IsSilent = Silent;
 
             if (Log)
             {

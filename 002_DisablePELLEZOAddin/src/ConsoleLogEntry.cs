@@ -7,10 +7,6 @@ namespace DisablePELLEZOAddin
     /// </summary>
     class ConsoleLogEntry : IConsoleLogEntry
     {
-        /// <summary>
-        /// TimeStamp is never assigned here, so it stays at default(DateTime) unless it is set
-        /// somewhere else.
-        /// </summary>
         public ConsoleLogEntry(string msg, ConsoleLogEntryType entryType, bool forConsole, bool forLog, bool isVerboseInfo)
         {
             Msg = msg;
@@ -18,6 +14,7 @@ namespace DisablePELLEZOAddin
             ForConsole = forConsole;
             ForLog = forLog;
             IsVerboseInfo = isVerboseInfo;
+            TimeStamp = DateTime.Now;
         }
 
         public ConsoleLogEntryType EntryType { get; private set; }

@@ -40,12 +40,13 @@ namespace DisablePELLEZOAddin
 
         /// <summary>
         /// By default a message goes to both the console and the log; isVerbose marks it as detail.
+        /// doAddLineFirst writes a blank line before it; doColor false keeps the console's own color.
         /// </summary>
-        void WriteError(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true);
-        void WriteWarning(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true);
-        void WriteCool(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true);
-        void WriteSuccess(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true);
-        void WriteStd(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true);
-        void WriteInfo(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true);
+        void WriteError(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true, bool doAddLineFirst = false, bool doColor = true);
+        void WriteWarning(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true, bool doAddLineFirst = false, bool doColor = true);
+        void WriteCool(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true, bool doAddLineFirst = false, bool doColor = true);
+        void WriteSuccess(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true, bool doAddLineFirst = false, bool doColor = true);
+        void WriteStd(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true, bool doAddLineFirst = false, bool doColor = true);
+        void WriteInfo(string msg, bool isVerbose = false, bool addToLog = true, bool writeToConsole = true, bool doAddLineFirst = false, bool doColor = true);
     }
 }
