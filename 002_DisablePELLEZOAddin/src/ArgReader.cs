@@ -527,27 +527,7 @@ namespace DisablePELLEZOAddin
         /// <returns></returns>
         private Nullable<bool> AskQuestionYNQ(string question)
         {
-            ConsoleLogger.WriteCool(question, doAddLineFirst: false, doColor: false);
-            ConsoleLogger.WriteInfo("Answer Y(es), N(o), or Q(uit) and then press <Enter> key...", doAddLineFirst: false, doColor: false);
-
-            // ReadLine returns null at the end of input, for example with redirected stdin, and
-            // StartsWith would then throw. Any answer that starts with neither y nor n, including
-            // Q, returns null, which callers treat as cancel.
-            string ansLower = Console.ReadLine();
-            Nullable<bool> answerYN;
-            answerYN = null;
-
-            if (ansLower.StartsWith("y", StringComparison.InvariantCultureIgnoreCase))
-            {
-                answerYN = true;
-            }
-
-            if (ansLower.StartsWith("n", StringComparison.InvariantCultureIgnoreCase))
-            {
-                answerYN = false;
-            }
-
-            return answerYN;
+            return ConsoleLogger.AskQuestionYNQ(question);
         }
 
         private void OutputCancelMsg()

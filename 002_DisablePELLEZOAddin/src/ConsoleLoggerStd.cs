@@ -50,6 +50,10 @@ namespace DisablePELLEZOAddin
         {
             WriteCool(question, doColor: false);
             WriteInfo("Answer Y(es), N(o), or Q(uit) and then press <Enter> key...", doColor: false);
+
+            // ReadLine returns null at the end of input, for example with redirected stdin, and
+            // StartsWith would then throw. Any answer that starts with neither y nor n, including
+            // Q, returns null, which callers treat as cancel.
             string answer = Console.ReadLine();
             if (answer.StartsWith("y", StringComparison.InvariantCultureIgnoreCase))
             {
