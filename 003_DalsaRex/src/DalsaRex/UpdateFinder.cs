@@ -1,5 +1,11 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using EVRELIAUtil;
 
 namespace DalsaRex
 {
@@ -125,5 +131,147 @@ namespace DalsaRex
 		/// Posted when the check for download is complete.
 		/// </summary>
 		event FinishedUpdateCheckEventHandler FinishedCheckForUpdates;
+	}
+
+	/// <summary>
+	/// Looks for the latest version in the RSS feed at LatestVerXmlUrl, in the background. The feed's
+	/// first item gives the version number in its title, the notes in its description and the
+	/// download address in its link.
+	/// </summary>
+	public class UpdateFinder : IUpdateFinder
+	{
+		private readonly BackgroundWorker _bg = new BackgroundWorker();
+		private string _appName, _srs1HomePageLink, _productPageLink, _latestVerXmlUrl;
+		private string _errMsg = string.Empty, _downloadUrl = string.Empty, _latestVerDesc = string.Empty;
+		private Version _verCur, _verLatest;
+		private UpdateFindStatus _status;
+		private bool _newerVersionFound;
+
+		public UpdateFinder(string appName, Version verCur, Uri latestVerXmlUrl, Uri srs1HomePageLink, Uri productPageLink)
+		{
+			AppName = appName;
+			VerCur = verCur;
+			LatestVerXmlUrl = latestVerXmlUrl.AbsoluteUri;
+			SRS1HomePageLink = srs1HomePageLink.AbsoluteUri;
+			ProductPageLink = productPageLink.AbsoluteUri;
+
+			_bg.DoWork += _bg_DoWork;
+			_bg.RunWorkerCompleted += _bg_RunWorkerCompleted;
+		}
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		public event FinishedUpdateCheckEventHandler FinishedCheckForUpdates;
+
+		public string AppName { get { return _appName; } set { SetField(ref _appName, value); } }
+
+		public Version VerCur { get { return _verCur; } set { SetField(ref _verCur, value); } }
+
+		public string SRS1HomePageLink { get { return _srs1HomePageLink; } set { SetField(ref _srs1HomePageLink, value); } }
+
+		public string ProductPageLink { get { return _productPageLink; } set { SetField(ref _productPageLink, value); } }
+
+		public string LatestVerXmlUrl { get { return _latestVerXmlUrl; } set { SetField(ref _latestVerXmlUrl, value); } }
+
+		public UpdateFindStatus Status { get { return _status; } private set { SetField(ref _status, value); } }
+
+		public string ErrMsg { get { return _errMsg; } private set { SetField(ref _errMsg, value); } }
+
+		public string DownloadUrl { get { return _downloadUrl; } private set { SetField(ref _downloadUrl, value); } }
+
+		public Version VerLatest { get { return _verLatest; } private set { SetField(ref _verLatest, value); } }
+
+		public string LatestVerDesc { get { return _latestVerDesc; } private set { SetField(ref _latestVerDesc, value); } }
+
+		public bool NewerVersionFound { get { return _newerVersionFound; } private set { SetField(ref _newerVersionFound, value); } }
+
+		/// <summary>
+		/// Returns at once; a check already running is left to finish.
+		/// </summary>
+		public void CheckForUpdateNow()
+		{
+			if (_bg.IsBusy)
+				return;
+
+			ErrMsg = string.Empty;
+			Status = UpdateFindStatus.CheckingForUpdates;
+			_bg.RunWorkerAsync(LatestVerXmlUrl);
+		}
+
+		private void _bg_DoWork(object sender, DoWorkEventArgs e)
+		{
+			VerDownloadSummary summary = new VerDownloadSummary();
+			e.Result = summary;
+
+			string rss;
+			try
+			{
+				using (WebClient webClient = new WebClient())
+				{
+					rss = webClient.DownloadString((string)e.Argument);
+				}
+			}
+			catch (WebException webEx)
+			{
+				summary.Error = string.Format(strings.ErrorReachingWebsite, webEx.Message);
+				return;
+			}
+
+			XElement item;
+			try
+			{
+				item = XDocument.Parse(rss).Descendants("item").First();
+			}
+			catch (Exception)
+			{
+				summary.Error = strings.ErrorReadingDownloadedUpdateInformation;
+				return;
+			}
+
+			string title = (string)item.Element("title") ?? string.Empty;
+			Match verMatch = Regex.Match(title, @"\d+(\.\d+){1,3}");
+			if (!verMatch.Success)
+			{
+				summary.Error = string.Format(strings.ErrorReadingNewVersionInfoInvalidNewVer, title);
+				return;
+			}
+
+			summary.VerNew = new Version(verMatch.Value);
+			summary.VerNewDesc = (string)item.Element("description") ?? string.Empty;
+			summary.DownloadUrl = (string)item.Element("link") ?? string.Empty;
+			summary.Succeeded = true;
+		}
+
+		private void _bg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			VerDownloadSummary summary = e.Error == null
+				? (VerDownloadSummary)e.Result
+				: new VerDownloadSummary { Error = e.Error.Message };
+
+			if (summary.Succeeded)
+			{
+				VerLatest = summary.VerNew;
+				LatestVerDesc = summary.VerNewDesc;
+				DownloadUrl = summary.DownloadUrl;
+				NewerVersionFound = VerLatest > VerCur;
+				Status = UpdateFindStatus.CompletedOk;
+			}
+			else
+			{
+				ErrMsg = summary.Error;
+				Status = UpdateFindStatus.CompletedWithError;
+			}
+
+			FinishedCheckForUpdates?.Invoke(this, new FinishedUpdateCheckEventArgs(summary.Succeeded));
+		}
+
+		private void SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+		{
+			if (Equals(field, value))
+				return;
+
+			field = value;
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
 	}
 }
