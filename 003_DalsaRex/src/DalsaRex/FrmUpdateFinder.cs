@@ -34,9 +34,9 @@ namespace DalsaRex
             Text = strings.UpdateFinder;
             chkAutoCheckForUpdates.Text = strings.AutoCheckForUpdates;
 
-            // Followed only while the form is open.
+            // Followed only while the form is open. Every change of the finder, the end of a check
+            // included, raises PropertyChanged.
             _finder.PropertyChanged += finder_PropertyChanged;
-            _finder.FinishedCheckForUpdates += finder_FinishedCheckForUpdates;
             FormClosed += FrmUpdateFinder_FormClosed;
 
             UpdateState();
@@ -54,15 +54,9 @@ namespace DalsaRex
             UpdateStateOnUIThread();
         }
 
-        private void finder_FinishedCheckForUpdates(object sender, FinishedUpdateCheckEventArgs args)
-        {
-            UpdateStateOnUIThread();
-        }
-
         private void FrmUpdateFinder_FormClosed(object sender, FormClosedEventArgs e)
         {
             _finder.PropertyChanged -= finder_PropertyChanged;
-            _finder.FinishedCheckForUpdates -= finder_FinishedCheckForUpdates;
         }
 
         #endregion Finder Event Handlers
