@@ -458,7 +458,7 @@ namespace ConvertToEVRELIA270
             if (FileExists == false)
             {
                 Logger.LogError("File not found [" + Filename + "], so now exiting.");
-                State = (inspectOnly) ? FileUpdateState.FinishedInspectFailed : FileUpdateState.FinishedUpdateFailed;
+                State = (inspectOnly) ? FileUpdateState.InspectFailed : FileUpdateState.FinishedUpdateFailed;
                 return -1;
             }
 
@@ -666,7 +666,7 @@ namespace ConvertToEVRELIA270
                     {
                         Logger.LogInfo("No external links needing replacement were found.  No updated needed for this file (" + Filename + ").");
 
-                        FileUpdateState eNewFileState = (inspectOnly) ? FileUpdateState.InspectedOKNoUpdatesNeeded : FileUpdateState.FinishedUpdatedOK;
+                        FileUpdateState eNewFileState = (inspectOnly) ? FileUpdateState.InspectedOKNoUpdateNeeded : FileUpdateState.FinishedUpdatedOK;
                         State = eNewFileState;
 
                         return 0;
@@ -680,7 +680,7 @@ namespace ConvertToEVRELIA270
                 // Any failure while reading the package ends here with -3. The package has already
                 // been closed by the using block.
                 ErrMsg = Global.GetString("ProblemReadingExcelFile") + "[" + Filename + "][" + ex.Message + "]";
-                State = (inspectOnly) ? FileUpdateState.FinishedInspectFailed : FileUpdateState.FinishedUpdateFailed;
+                State = (inspectOnly) ? FileUpdateState.InspectFailed : FileUpdateState.FinishedUpdateFailed;
                 return -3;
             }
 
@@ -732,7 +732,7 @@ namespace ConvertToEVRELIA270
                 {
                     ErrMsg = Backup.ErrMsg;
                     Logger.LogError(Backup.ErrMsg);
-                    State = (inspectOnly) ? FileUpdateState.FinishedInspectFailed : FileUpdateState.FinishedUpdateFailed;
+                    State = (inspectOnly) ? FileUpdateState.InspectFailed : FileUpdateState.FinishedUpdateFailed;
                     OrigFileBytes = new byte[0];
                     return -10;
                 }

@@ -74,8 +74,9 @@ namespace ConvertToEVRELIA270
 
         public bool Log(string msg, LogPriority priority)
         {
-            // A priority above the threshold is dropped but still reported as success.
-            if (priority > LogThreshold)
+            // A priority above the threshold, or any message while the log is off, is dropped but
+            // still reported as success.
+            if (!IsEnabled || priority > LogThreshold)
             {
                 return true;
             }
