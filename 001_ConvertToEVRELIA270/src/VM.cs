@@ -312,7 +312,6 @@ namespace ConvertToEVRELIA270
         private async void ProcessFiles(List<IExcelExternalLinkUpdater> files)
         {
             int updated = 0, noUpdateNeeded = 0, failed = 0;
-            Results = "Processing " + files.Count + " file(s)...";
             await Task.Run(() =>
             {
                 foreach (var file in files)
