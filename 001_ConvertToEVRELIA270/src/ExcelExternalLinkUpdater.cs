@@ -487,7 +487,7 @@ namespace ConvertToEVRELIA270
 
                 ErrMsg = sErrMsg1;
                 Logger.LogError(sErrMsg1);
-                State = FileUpdateState.FinishedUpdateFailed;
+                State = (inspectOnly) ? FileUpdateState.InspectFailed : FileUpdateState.FinishedUpdateFailed;
                 return -199;
             }
 
@@ -577,7 +577,7 @@ namespace ConvertToEVRELIA270
                         else if( extPart.Value.Uri.OriginalString.EndsWith("workbook.xml", StringComparison.InvariantCultureIgnoreCase) )
                         {
                             Logger.LogVerbose("Currently found workbook.xml package part.  Will now check it for absolute path of saved workbook.");
-                            var reFullParth = new Regex(@"<\S * AlternateContent[\s\S] * absPath[\s\S] * url = {q}([^{q}]*){q}");
+                            var reFullParth = new Regex(@"<\S*AlternateContent[\s\S]*absPath[\s\S]*url=""([^""]*)""");
 
                             try
                             {
@@ -765,18 +765,17 @@ namespace ConvertToEVRELIA270
                             upgradePackage.Flush();
 
                             // Modift the path to the add-in (did it this way in case there is other text in URI)
-                            string sUpdateWorkbookPart = string.Empty;     // NOTE: RegEx search below gives us a way to make sure we only do replace on the match !reExtLnkPat we did above)
+                            string sUpdateWorkbookPart = updatePart.Value;     // NOTE: RegEx search below gives us a way to make sure we only do replace on the match !reExtLnkPat we did above)
                             MatchCollection reExtMatchs = reExtLnkPat.Matches(updatePart.Value);
-                            // The replacement is done only when exactly one link match is found in
-                            // the stored part text.
-                            if (reExtMatchs != null && reExtMatchs.Count == 1 && reExtMatchs[0].Groups != null && reExtMatchs[0].Groups.Count > 1)
+                            // Every add-in link match found in the stored part text is replaced.
+                            foreach (Match reExtMatch in reExtMatchs)
                             {
                                 // Do replacement just in the URL in the workbook part so we don't accidentally replace any other text
-                                string sRelReplace = reExtMatchs[0].Value;
-                                string TargetMatch = reExtMatchs[0].Groups[1].Value;
+                                string sRelReplace = reExtMatch.Value;
+                                string TargetMatch = reExtMatch.Groups[1].Value;
                                 string sLinkReplace = sRelReplace.Replace(TargetMatch, sNewFullTarget);
 
-                                sUpdateWorkbookPart = updatePart.Value.Replace(sRelReplace, sLinkReplace);
+                                sUpdateWorkbookPart = sUpdateWorkbookPart.Replace(sRelReplace, sLinkReplace);
                             }
 
                             Logger.LogVerbose(string.Format("Now creating new workbook part (with upgraded links) named [{0}]...", updatePart.Key));

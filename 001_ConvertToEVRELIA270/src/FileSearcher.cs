@@ -157,7 +157,7 @@ namespace ConvertToEVRELIA270
             }
 
             // Define a callback to be run if search is cancelled
-            token.Register(() =>
+            var cancelRegistration = token.Register(() =>
             {
                 State = FileSearchState.PendingCancel;
             });
@@ -195,6 +195,10 @@ namespace ConvertToEVRELIA270
                     State = FileSearchState.FinishedSearchError;
                 }
             }
+
+            // The callback is dropped once the search is over, so a later cancel of the same token
+            // does not touch this run's result.
+            cancelRegistration.Dispose();
 
             // Covers a cancel that arrives after the check inside the try.
             if (State == FileSearchState.PendingCancel)

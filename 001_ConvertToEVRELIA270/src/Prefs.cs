@@ -59,11 +59,11 @@ namespace ConvertToEVRELIA270
         {
             // Bools are written as "true"/"false", which bool.TryParse reads back.
             XElement root = new XElement(CPrefsRoot,
-                new XElement(CLogEnabled, LogEnabled),
-                new XElement(CBackupEnabled, BackupEnabled),
-                new XElement(CLogPath, LogPath),
-                new XElement(CBackupFolder, BackupFolder),
-                new XElement(CLogThreshold, LogThreshold));
+                new XElement(CLogEnabled, prefs.LogEnabled),
+                new XElement(CBackupEnabled, prefs.BackupEnabled),
+                new XElement(CLogPath, prefs.LogPath),
+                new XElement(CBackupFolder, prefs.BackupFolder),
+                new XElement(CLogThreshold, prefs.LogThreshold));
 
             XDocument xDoc = new XDocument(
                 new XDeclaration("1.0", "UTF-16", null),

@@ -51,6 +51,12 @@ namespace ConvertToEVRELIA270.Tests
             Assert.Equal(FileUpdateState.FinishedUpdatedOK, updater.State);
             Assert.Contains("Target=\"file:///" + LocalAddin + "\"", LinkPartText(fn));
             Assert.Equal(original, File.ReadAllBytes(Path.Combine(_dir, "Backup", "Fits.xlsx")));
+
+            string two = MakeWorkbook("Two.xlsx", "file:///D:/A/Data_Curve_Fit_Creator.xlam", "file:///E:/B/Data_Curve_Fit_Creator.xla");
+            var bothLinks = MakeUpdater(two);
+            Assert.True(bothLinks.InspectFile());
+            Assert.Equal(1, bothLinks.UpgradeFile());
+            Assert.Equal(2, LinkPartText(two).Split(new[] { "Target=\"file:///" + LocalAddin + "\"" }, StringSplitOptions.None).Length - 1);
         }
 
         [Fact]
@@ -209,9 +215,9 @@ namespace ConvertToEVRELIA270.Tests
         }
 
         /// <summary>
-        /// A workbook whose external link part links to the add-in at linkTarget.
+        /// A workbook whose external link part links to the add-in at each of linkTargets.
         /// </summary>
-        string MakeWorkbook(string name, string linkTarget)
+        string MakeWorkbook(string name, params string[] linkTargets)
         {
             string fn = Path.Combine(_dir, name);
             using (var package = Package.Open(fn, FileMode.Create))
@@ -222,8 +228,11 @@ namespace ConvertToEVRELIA270.Tests
                 {
                     writer.Write("<externalLink><externalBook r:id=\"rId1\"/></externalLink>");
                 }
-                link.CreateRelationship(new Uri(linkTarget), TargetMode.External,
-                    "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath");
+                foreach (string linkTarget in linkTargets)
+                {
+                    link.CreateRelationship(new Uri(linkTarget), TargetMode.External,
+                        "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath");
+                }
             }
             return fn;
         }
