@@ -118,6 +118,12 @@ namespace DalsaRex.Tests
 
             Assert.Equal(new object[] { "Bo", "bo@example.com", "Acme", "DE", true, false },
                 new object[] { read.Name, read.Email, read.Company, read.CountryCode, read.EmailProductInfo, read.EmailExcelTips });
+
+            // the values read become the baseline of a new instance that is edited
+            var edited = new EVRELIARegInfo(read) { Name = "Bo", Email = "bo@example.com", Company = "Acme", CountryCode = "DE", EmailExcelTips = false };
+            Assert.False(edited.IsDirty);
+            edited.Company = "Other";
+            Assert.True(edited.IsDirty);
         }
 
         [Fact]

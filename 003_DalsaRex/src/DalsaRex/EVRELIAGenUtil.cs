@@ -29,6 +29,9 @@ namespace DalsaRex
             {
                 MessageBox.Show("There was a problem showing the 'Comments' dialog: " + ex.Message);
             }
+
+            // Closing a form shown with ShowDialog does not dispose it.
+            frmcomment.Dispose();
         }
 
         public void CheckForUpdates()

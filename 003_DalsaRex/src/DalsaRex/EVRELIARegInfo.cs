@@ -62,11 +62,11 @@ namespace DalsaRex
         #region Class constructor and event
         public EVRELIARegInfo(EVRELIARegInfo origVals = null)
         {
-            // ResetIsDirty snapshots this instance's own current values as the originals, so
-            // IsDirty starts false.
+            // The passed object's current values become the originals, so IsDirty reflects the
+            // differences from it.
             if (origVals != null)
             {
-                ResetIsDirty();
+                SetOrigVals(origVals);
             }
         }
         public event EventHandler IsDirtyChanged;

@@ -203,12 +203,12 @@ namespace DalsaRex
                             case WebExceptionStatus.ConnectFailure:
                             case WebExceptionStatus.ReceiveFailure:
                             case WebExceptionStatus.PipelineFailure:
-                            case WebExceptionStatus.ProtocolError:
+                            case WebExceptionStatus.NameResolutionFailure:
                             case WebExceptionStatus.ConnectionClosed:
                             case WebExceptionStatus.KeepAliveFailure:
                                 resultMsg = "Could not create/maintain connection with support site.  Check your internet connection";
                                 break;
-                            case WebExceptionStatus.NameResolutionFailure:
+                            case WebExceptionStatus.ProtocolError:
                                 resultMsg = "Support site did not receive submitted information.  Try again later";
                                 break;
                             default:
