@@ -179,6 +179,7 @@ namespace DisablePELLEZOAddin
                 {
                     Logger.WriteError("Could not read value names for registry key [" + rootKey.Name + "] for version " + version + ".  Exception=[" + ex.Message + "].");
                     isErrorFound = true;
+                    optionsKey.Dispose();
                     continue;
                 }
 
@@ -186,6 +187,7 @@ namespace DisablePELLEZOAddin
                 {
                     Logger.WriteError("Failed to read value names for registry key [" + rootKey.Name + "] for version " + version + ".");
                     isErrorFound = true;
+                    optionsKey.Dispose();
                     continue;
                 }
 
@@ -256,8 +258,11 @@ namespace DisablePELLEZOAddin
                 {
                     Logger.WriteError("Could not set value names for registry key [" + rootKey.Name + "|" + (keyName) + "] for version " + version + ".  Exception=[" + ex.Message + "].", doAddLineFirst: true);
                     isErrorFound = true;
+                    optionsKey.Dispose();
                     continue;
                 }
+
+                optionsKey.Dispose();
             } // for office versions
 
             // done for each office app version

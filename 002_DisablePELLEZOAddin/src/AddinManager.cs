@@ -188,9 +188,9 @@ namespace DisablePELLEZOAddin
                     }
                 }
 
-                // A failed menu cleaning still returns 0. Only isError and the final dialog show
-                // the failure.
-                return 0;
+                // A failed add or menu cleaning sets isError: the exit code is then -2, and the
+                // final dialog shows the failure.
+                return isError ? -2 : 0;
             }
             finally
             {

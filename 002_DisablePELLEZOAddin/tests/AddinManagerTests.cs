@@ -180,7 +180,8 @@ namespace ManagePELLEZOAddin.Tests
         public void Enable_WithoutAddinFileBesideProgram_SaysError()
         {
             MakeExcel();
-            var (_, output) = Run("Y\n\n", "/e");
+            var (exitCode, output) = Run("Y\n\n", "/e");
+            Assert.Equal(-2, exitCode);
             Assert.Contains("PELLEZO Add-in file [Data_Curve_Fit_Creator.xlam] not found", output);
             Assert.Contains("Unable to add PELLEZO Add-in.", output);
             Assert.Empty(OpenValues());
@@ -234,7 +235,8 @@ namespace ManagePELLEZOAddin.Tests
         {
             MakeExcel();
             Environment.SetEnvironmentVariable("PATH", "/nonexistent");
-            var (_, output) = Run("Y\n\n", "/m");
+            var (exitCode, output) = Run("Y\n\n", "/m");
+            Assert.Equal(-2, exitCode);
             Assert.Contains("Failed to clean add-in menu entries [Could not run menu cleaning script with cscript.exe", output);
         }
 
