@@ -530,10 +530,15 @@ namespace ConvertToEVRELIA270
                         bool bIsExtLink = false;
                         // The URI is checked case-insensitively for "/externallinks", so both
                         // "/xl/externalLinks/externalLink1.xml" and its "_rels" relationship part
-                        // are collected. Only these parts are examined further.
+                        // are collected. Only these parts, and workbook.xml for its saved absPath,
+                        // are examined further.
                         if (sUri.ToLower().Contains("/externallinks") )
                         {
                             bIsExtLink = true;
+                            htExtParts[part.Uri] = part;
+                        }
+                        else if (sUri.EndsWith("workbook.xml", StringComparison.InvariantCultureIgnoreCase))
+                        {
                             htExtParts[part.Uri] = part;
                         }
 
