@@ -251,12 +251,12 @@ namespace DisablePELLEZOAddin
                 try
                 {
                     // the set will actually both add new value name or override existing one
-                    optionsKey.SetValue(keyName, ExtensionMethods.PutInQuotes(AddinPathAndName), RegistryValueKind.String);
-                    Logger.WriteSuccess("Set value names for registry key [" + optionsKey.Name + "|" + ExtensionMethods.PutInQuotes(keyName) + "] for version " + version + ".", doAddLineFirst: true);
+                    optionsKey.SetValue(keyName, AddinPathAndName.PutInQuotes(), RegistryValueKind.String);
+                    Logger.WriteSuccess("Set value names for registry key [" + optionsKey.Name + "|" + keyName.PutInQuotes() + "] for version " + version + ".", doAddLineFirst: true);
                 }
                 catch(Exception ex)
                 {
-                    Logger.WriteError("Could not set value names for registry key [" + rootKey.Name + "|" + (keyName) + "] for version " + version + ".  Exception=[" + ex.Message + "].", doAddLineFirst: true);
+                    Logger.WriteError("Could not set value names for registry key [" + rootKey.Name + "|" + keyName + "] for version " + version + ".  Exception=[" + ex.Message + "].", doAddLineFirst: true);
                     isErrorFound = true;
                     optionsKey.Dispose();
                     continue;

@@ -71,9 +71,6 @@ namespace DisablePELLEZOAddin
                 if (myArgReader.EnableAddin)
                 {
                     // do all the work here to enable PELLEZO Add-in
-
-                    // get PELLEZO Add-in path
-                    PELLEZOAddinPathFinder pathFinder = new PELLEZOAddinPathFinder(myLogger);
                     // do actual enabling of addin
                     var r = AddinEnabler.AddAddinNow();
                     if (!r.HasValue)

@@ -460,7 +460,7 @@ namespace DisablePELLEZOAddin
             {
                 // force output for interactive stuff
                 ConsoleLogger.IsSilent = false;
-                string question = "You selected the following options:\r\n" + string.Format("{0}", this.GetArgumentListDescMultiLine()) + "Do you want to continue?";
+                string question = "You selected the following options:\r\n" + this.GetArgumentListDescMultiLine() + "Do you want to continue?";
                 Nullable<bool> yesNoResult = AskQuestionYNQ(question);
                 if (!yesNoResult.HasValue || yesNoResult.Value == false)
                 {

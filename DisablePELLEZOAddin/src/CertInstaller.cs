@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
-using System.IO;
 
 namespace DisablePELLEZOAddin
 {
@@ -59,22 +58,19 @@ namespace DisablePELLEZOAddin
                 // get an x509 cert using the stream
                 using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                 {
-                    using (var memoryStream = new MemoryStream())
+                    // copy to byte data and then try to make cert
+                    var data = new byte[(int)stream.Length];
+                    // A single Read call can return fewer bytes than asked for. This relies on
+                    // a manifest resource stream returning the whole content at once.
+                    stream.Read(data, 0, data.Length);
+                    try
                     {
-                        // copy to byte data and then try to make cert
-                        var data = new byte[(int)stream.Length];
-                        // A single Read call can return fewer bytes than asked for. This relies on
-                        // a manifest resource stream returning the whole content at once.
-                        stream.Read(data, 0, (int)data.Length);
-                        try
-                        {
-                            Cert = new X509Certificate2(data);
-                        }
-                        catch(Exception ex)
-                        {
-                            Logger.WriteError("Unable to extract certificate from assembly: [" + ex.Message + "]");
-                            return false;
-                        }
+                        Cert = new X509Certificate2(data);
+                    }
+                    catch(Exception ex)
+                    {
+                        Logger.WriteError("Unable to extract certificate from assembly: [" + ex.Message + "]");
+                        return false;
                     }
                 }
 
