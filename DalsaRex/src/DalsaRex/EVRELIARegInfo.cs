@@ -194,7 +194,6 @@ namespace DalsaRex
         /// </summary>
         public EVRELIARegInfo GetRegInfoFromXml(string xml)
         {
-            string val;
             bool emailProdInfo, emailTips;
 
             // Values go through the setters, so the result compares against the empty and opt-in

@@ -19,7 +19,7 @@ namespace DalsaRex
 
         private IContainer components;
         private Label lblEmail;
-        private Label lblCurVerL;
+        private Label lblName;
         private Label lblFeedbackExplanation;
         private TextBox txtName;
         private TextBox txtEmail;
@@ -440,7 +440,7 @@ namespace DalsaRex
         private void InitializeComponent()
         {
             lblEmail = new Label();
-            lblCurVerL = new Label();
+            lblName = new Label();
             lblFeedbackExplanation = new Label();
             txtName = new TextBox();
             txtEmail = new TextBox();
@@ -468,16 +468,16 @@ namespace DalsaRex
             lblEmail.Text = "Email:";
             lblEmail.TextAlign = ContentAlignment.MiddleRight;
             // 
-            // lblCurVerL
+            // lblName
             // 
-            lblCurVerL.Font = new Font("Segoe UI", 12F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            lblCurVerL.Location = new Point(18, 33);
-            lblCurVerL.Margin = new Padding(4, 0, 4, 0);
-            lblCurVerL.Name = "lblCurVerL";
-            lblCurVerL.Size = new Size(176, 47);
-            lblCurVerL.TabIndex = 5;
-            lblCurVerL.Text = "Name:";
-            lblCurVerL.TextAlign = ContentAlignment.MiddleRight;
+            lblName.Font = new Font("Segoe UI", 12F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            lblName.Location = new Point(18, 33);
+            lblName.Margin = new Padding(4, 0, 4, 0);
+            lblName.Name = "lblName";
+            lblName.Size = new Size(176, 47);
+            lblName.TabIndex = 5;
+            lblName.Text = "Name:";
+            lblName.TextAlign = ContentAlignment.MiddleRight;
             // 
             // lblFeedbackExplanation
             // 
@@ -516,7 +516,7 @@ namespace DalsaRex
             // 
             grpContactInfo.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             grpContactInfo.Controls.Add(txtEmail);
-            grpContactInfo.Controls.Add(lblCurVerL);
+            grpContactInfo.Controls.Add(lblName);
             grpContactInfo.Controls.Add(txtName);
             grpContactInfo.Controls.Add(lblEmail);
             grpContactInfo.Location = new Point(17, 108);
