@@ -671,8 +671,7 @@ namespace ConvertToEVRELIA270
                     {
                         Logger.LogInfo("No external links needing replacement were found.  No updated needed for this file (" + Filename + ").");
 
-                        FileUpdateState eNewFileState = (inspectOnly) ? FileUpdateState.InspectedOKNoUpdateNeeded : FileUpdateState.FinishedUpdatedOK;
-                        State = eNewFileState;
+                        State = (inspectOnly) ? FileUpdateState.InspectedOKNoUpdateNeeded : FileUpdateState.FinishedUpdatedOK;
 
                         return 0;
                     }
@@ -893,7 +892,6 @@ namespace ConvertToEVRELIA270
             Logger.LogDebug("IsMatchingTargetPath.  Prep path from workbook.  (2) Remove any '%'.  Before/After result = [" + sTrimmedPath + "][" + sPctTrimmed + "].");
             sTrimmedPath = sPctTrimmed;
 
-            sPctTrimmed = string.Empty;
             sPctTrimmed = sTrimmedPath.Replace("\\", "/");      // Convert any backslash to slash
             Logger.LogDebug("IsMatchingTargetPath.  Prep path from workbook.  (2) convert backslash to slash.  Before/After result = [" + sTrimmedPath + "][" + sPctTrimmed + "].");
             sTrimmedPath = sPctTrimmed;
@@ -912,7 +910,7 @@ namespace ConvertToEVRELIA270
                 // If no root is found, the relative path is compared as it is.
                 if (!string.IsNullOrWhiteSpace(sSystemDrive))
                 {
-                    sTrimmedPath = sTrimmedPath = sTrimmedPath.Replace("/", "\\");        // First convert any slash to backslash for later compare to config setting which is stored with backslash  
+                    sTrimmedPath = sTrimmedPath.Replace("/", "\\");        // First convert any slash to backslash for later compare to config setting which is stored with backslash  
 
                     // NOTE: If sTrimmedPath is empty since moved with blank sheet to new location, then the combined path will be C:\ (root)
                     // like: C:\  so combine does not add the extra slash
@@ -944,8 +942,7 @@ namespace ConvertToEVRELIA270
 
             Logger.LogVerbose("Final comparison of workbook to system add-in paths (workbook, add-in): [" + sUnoptSpecifiedPathFromPkg + "], [" + sUnoptLocalPathFromReg + "].");
 
-            bool bRetVal = false;
-            bRetVal = (String.Compare(sUnoptSpecifiedPathFromPkg, sUnoptLocalPathFromReg, StringComparison.InvariantCultureIgnoreCase) == 0);
+            bool bRetVal = (String.Compare(sUnoptSpecifiedPathFromPkg, sUnoptLocalPathFromReg, StringComparison.InvariantCultureIgnoreCase) == 0);
             Logger.LogVerbose(string.Format("IsMatchingTargetPath returns {0}", bRetVal) );
             return bRetVal;
         }

@@ -197,8 +197,7 @@ namespace ConvertToEVRELIA270
 
         public void ShowMsg(string msg, MessageBoxImage icon)
         {
-            var caption = Global.AppName;
-            MessageBox.Show(msg, caption, MessageBoxButton.OK, icon);
+            MessageBox.Show(msg, Global.AppName, MessageBoxButton.OK, icon);
         }
 
         public void ShowFileInspectSummaryWithErrors(IEnumerable<IExcelExternalLinkUpdater> colInspectedOK,

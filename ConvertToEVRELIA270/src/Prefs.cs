@@ -45,7 +45,7 @@ namespace ConvertToEVRELIA270
         /// <summary>
         /// Valid range is 1 to 5; the setter ignores anything else.
         /// </summary>
-        private int _logThreshold = 3;
+        private int _logThreshold = (int)LogPriority.Info;
         private string _errMsg = string.Empty;
 
         #endregion
@@ -71,9 +71,7 @@ namespace ConvertToEVRELIA270
 
             // XDocument.ToString leaves out the declaration, so the string holds only the root
             // element.
-            var retVal = xDoc.ToString();
-
-            return retVal;
+            return xDoc.ToString();
         }
 
         /// <summary>
@@ -115,11 +113,8 @@ namespace ConvertToEVRELIA270
 
                 // String prefs are assigned even when the element is missing, so a missing path
                 // becomes null rather than the default.
-                var logPath = GetStringXmlVal(xDoc, CLogPath);
-                retVal.LogPath = logPath;
-
-                var backupFol = GetStringXmlVal(xDoc, CBackupFolder);
-                retVal.BackupFolder = backupFol;
+                retVal.LogPath = GetStringXmlVal(xDoc, CLogPath);
+                retVal.BackupFolder = GetStringXmlVal(xDoc, CBackupFolder);
             }
 
             return retVal;
@@ -268,7 +263,7 @@ namespace ConvertToEVRELIA270
                 if (_logThreshold != value)
                 {
                     // Out-of-range values are dropped silently, with no notification.
-                    if (value >= 1 && value <= 5)
+                    if (value >= (int)LogPriority.Error && value <= (int)LogPriority.Debug)
                     {
                         _logThreshold = value;
                         NotifyPropChanged("LogThreshold");
@@ -317,7 +312,7 @@ namespace ConvertToEVRELIA270
             }.ToArray());
         }
 
-        private string GetDetaultBackupFolder()
+        private string GetDefaultBackupFolder()
         {
             // ApplicationData folder on the computer - will be private to each user
             return Path.Combine(new List<string>
@@ -330,7 +325,7 @@ namespace ConvertToEVRELIA270
         private void InitVals()
         {
             LogPath = GetDefaultLogPath();
-            BackupFolder = GetDetaultBackupFolder();
+            BackupFolder = GetDefaultBackupFolder();
         }
 
         /// <summary>
@@ -375,13 +370,13 @@ namespace ConvertToEVRELIA270
             return retVal;
         }
 
-        private int? GetIntXmlVal(XDocument xdoc, string boolElemName)
+        private int? GetIntXmlVal(XDocument xdoc, string intElemName)
         {
             int? retVal = null;
 
             if (xdoc != null)
             {
-                var xElem = xdoc.Descendants(boolElemName).FirstOrDefault();
+                var xElem = xdoc.Descendants(intElemName).FirstOrDefault();
                 int confValue;
                 bool canParseInt = false;
                 if (xElem != null)
