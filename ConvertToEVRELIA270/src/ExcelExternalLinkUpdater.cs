@@ -582,14 +582,14 @@ namespace ConvertToEVRELIA270
                         else if( extPart.Value.Uri.OriginalString.EndsWith("workbook.xml", StringComparison.InvariantCultureIgnoreCase) )
                         {
                             Logger.LogVerbose("Currently found workbook.xml package part.  Will now check it for absolute path of saved workbook.");
-                            var reFullParth = new Regex(@"<\S*AlternateContent[\s\S]*absPath[\s\S]*url=""([^""]*)""");
+                            var reFullPath = new Regex(@"<\S*AlternateContent[\s\S]*absPath[\s\S]*url=""([^""]*)""");
 
                             try
                             {
                                 string sXml = GetPackagePartText(extPart.Value);
                                 if(!string.IsNullOrWhiteSpace(sXml) )
                                 {
-                                    Match reExtFullPathMatch = reFullParth.Match(sXml);
+                                    Match reExtFullPathMatch = reFullPath.Match(sXml);
                                     if (reExtFullPathMatch.Success &&
                                         reExtFullPathMatch != null &&
                                         reExtFullPathMatch.Groups != null &&
