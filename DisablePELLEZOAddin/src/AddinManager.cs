@@ -63,8 +63,8 @@ namespace DisablePELLEZOAddin
                 if (!keyFinder.FindAllAddinRootRegKeys(myArgReader.DisableAddin || myArgReader.Info))
                 {
                     // failed!
-                    string s1 = myArgReader.EnableAddin ? "Problem finding Excel versions in registry" : "Problem finding PELLEZO Add-in entries in registry";
-                    myLogger.WriteError("Exiting now due to error - " + s1 + " [" + keyFinder.ErrMsg + "] ");
+                    string problem = myArgReader.EnableAddin ? "Problem finding Excel versions in registry" : "Problem finding PELLEZO Add-in entries in registry";
+                    myLogger.WriteError("Exiting now due to error - " + problem + " [" + keyFinder.ErrMsg + "] ");
                     return -148;
                 }
 
